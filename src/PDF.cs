@@ -82,7 +82,7 @@ namespace SeldaRio
                         // Page numbers run from 1, matching the numbers the user types.
                         if (pagesToRemove.FindIndex(s => s == page) == -1)
                         {
-                            pdfDocument.SetPageSize(pdfReader.GetPageSize(page));
+                            pdfDocument.SetPageSize(pdfReader.GetPageSizeWithRotation(page));
                             pdfDocument.NewPage();
                             PdfContentByte pdfContentByte = pdfWriter.DirectContent;
                             PdfImportedPage loadedPage = pdfWriter.GetImportedPage(pdfReader, page);

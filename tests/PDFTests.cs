@@ -69,6 +69,20 @@ namespace SeldaRio.Tests
             Assert.Equal("300,110,120", Widths(output));
         }
 
+        [Fact]
+        public void RemoveKeepsAQuarterTurnedPageAsShown()
+        {
+            string source = Write(new Rectangle(400, 500), new Rectangle(300, 200).Rotate());
+            string output = Path.Combine(dir, "out.pdf");
+
+            Assert.True(PDF.RemovePages(output, source, "1").IsSuccess);
+            PdfReader sourceReader = new PdfReader(source);
+            PdfReader outputReader = new PdfReader(output);
+            Assert.Equal(sourceReader.GetPageSizeWithRotation(2).ToString(), outputReader.GetPageSizeWithRotation(1).ToString());
+            sourceReader.Close();
+            outputReader.Close();
+        }
+
         [Theory]
         [InlineData("2", "110,130,140,150")]
         [InlineData("3-5", "110,120")]
