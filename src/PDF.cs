@@ -88,12 +88,21 @@ namespace SeldaRio
                             PdfImportedPage loadedPage = pdfWriter.GetImportedPage(pdfReader, page);
 
                             int rotation = pdfReader.GetPageRotation(page);
-                            // Quarter-turned pages are drawn with a matrix that maps (x, y) to (y,
-                            // height - x), turning the content upright and lifting it by the
-                            // rotated page height so it stays on the page.
-                            if (rotation == 90 || rotation == 270)
+                            // A turned page is drawn in its turned space, so its content is turned as
+                            // the source shows it: (x, y) maps to (y, height - x) at 90 degrees, to
+                            // (width - x, height - y) at 180 and to (width - y, x) at 270, with the
+                            // width and height of the turned page.
+                            if (rotation == 90)
                             {
                                 pdfContentByte.AddTemplate(loadedPage, 0, -1f, 1f, 0, 0, pdfReader.GetPageSizeWithRotation(page).Height);
+                            }
+                            else if (rotation == 180)
+                            {
+                                pdfContentByte.AddTemplate(loadedPage, -1f, 0, 0, -1f, pdfReader.GetPageSizeWithRotation(page).Width, pdfReader.GetPageSizeWithRotation(page).Height);
+                            }
+                            else if (rotation == 270)
+                            {
+                                pdfContentByte.AddTemplate(loadedPage, 0, 1f, -1f, 0, pdfReader.GetPageSizeWithRotation(page).Width, 0);
                             }
                             else
                             {
@@ -152,9 +161,17 @@ namespace SeldaRio
                         pdfDoc.NewPage();
                         page = pdfWriter.GetImportedPage(pdfReader, i);
                         int rotation = pdfReader.GetPageRotation(i);
-                        if (rotation == 90 || rotation == 270)
+                        if (rotation == 90)
                         {
                             pdfContentByte.AddTemplate(page, 0, -1f, 1f, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                        }
+                        else if (rotation == 180)
+                        {
+                            pdfContentByte.AddTemplate(page, -1f, 0, 0, -1f, pdfReader.GetPageSizeWithRotation(i).Width, pdfReader.GetPageSizeWithRotation(i).Height);
+                        }
+                        else if (rotation == 270)
+                        {
+                            pdfContentByte.AddTemplate(page, 0, 1f, -1f, 0, pdfReader.GetPageSizeWithRotation(i).Width, 0);
                         }
                         else
                         {

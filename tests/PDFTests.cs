@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Numerics;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
@@ -51,6 +52,34 @@ namespace SeldaRio.Tests
             return widths;
         }
 
+        private static string Shown(string path, int page)
+        {
+            PdfReader pdfReader = new PdfReader(path);
+            string shown = pdfReader.GetPageSizeWithRotation(page).ToString();
+            pdfReader.Close();
+            return shown;
+        }
+
+        // The matrices of a page's content stream joined, which take the imported source page to
+        // the output page's own unturned space; the identity leaves it where it stood in the source.
+        private static Matrix3x2 Drawn(string path, int page)
+        {
+            PdfReader pdfReader = new PdfReader(path);
+            PdfContentParser parser = new PdfContentParser(new PrTokeniser(pdfReader.GetPageContent(page)));
+            List<PdfObject> operands = new List<PdfObject>();
+            Matrix3x2 matrix = Matrix3x2.Identity;
+            while (parser.Parse(operands).Count > 0)
+            {
+                if (operands[^1].ToString() == "cm")
+                {
+                    float[] v = operands.Take(6).Select(o => ((PdfNumber)o).FloatValue).ToArray();
+                    matrix = new Matrix3x2(v[0], v[1], v[2], v[3], v[4], v[5]) * matrix;
+                }
+            }
+            pdfReader.Close();
+            return matrix;
+        }
+
         [Fact]
         public void RemoveDropsTheNamedPages()
         {
@@ -69,18 +98,28 @@ namespace SeldaRio.Tests
             Assert.Equal("300,110,120", Widths(output));
         }
 
-        [Fact]
-        public void RemoveKeepsAQuarterTurnedPageAsShown()
+        // Each turn of a page size adds 90 degrees to its rotation.
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void BothJobsKeepATurnedPageAsShown(int turns)
         {
-            string source = Write(new Rectangle(400, 500), new Rectangle(300, 200).Rotate());
-            string output = Path.Combine(dir, "out.pdf");
+            Rectangle size = new Rectangle(300, 200);
+            for (int turn = 0; turn < turns; turn++)
+            {
+                size = size.Rotate();
+            }
+            string source = Write(new Rectangle(400, 500), size);
+            string removed = Path.Combine(dir, "removed.pdf");
+            string merged = Path.Combine(dir, "merged.pdf");
 
-            Assert.True(PDF.RemovePages(output, source, "1").IsSuccess);
-            PdfReader sourceReader = new PdfReader(source);
-            PdfReader outputReader = new PdfReader(output);
-            Assert.Equal(sourceReader.GetPageSizeWithRotation(2).ToString(), outputReader.GetPageSizeWithRotation(1).ToString());
-            sourceReader.Close();
-            outputReader.Close();
+            Assert.True(PDF.RemovePages(removed, source, "1").IsSuccess);
+            Assert.True(PDF.MergeFiles(merged, new[] { source }).IsSuccess);
+            Assert.Equal(Shown(source, 2), Shown(removed, 1));
+            Assert.Equal(Shown(source, 2), Shown(merged, 2));
+            Assert.Equal(Matrix3x2.Identity, Drawn(removed, 1));
+            Assert.Equal(Matrix3x2.Identity, Drawn(merged, 2));
         }
 
         [Theory]
