@@ -144,7 +144,8 @@ namespace SeldaRio
                 int pageExtentCounter = pdfReader.NumberOfPages;
 
                 Document pdfDoc = new Document(pdfReader.GetPageSizeWithRotation(1));
-                PdfWriter pdfWriter = PdfWriter.GetInstance(pdfDoc, new FileStream(destinationFile, FileMode.Create));
+                using FileStream fileStream = new FileStream(destinationFile, FileMode.Create);
+                PdfWriter pdfWriter = PdfWriter.GetInstance(pdfDoc, fileStream);
                 pdfDoc.Open();
                 PdfContentByte pdfContentByte = pdfWriter.DirectContent;
 
