@@ -136,12 +136,12 @@ namespace SeldaRio
 
             try
             {
-                int pageCounter = 0;
+                int sourceIndex = 0;
                 // The first source is opened before the loop because its first page sets the
                 // output's starting page size; an empty list makes this index throw, which is
                 // reported as an error.
-                PdfReader pdfReader = new PdfReader(sourceFiles[pageCounter]);
-                int pageExtentCounter = pdfReader.NumberOfPages;
+                PdfReader pdfReader = new PdfReader(sourceFiles[sourceIndex]);
+                int pageCount = pdfReader.NumberOfPages;
 
                 Document pdfDoc = new Document(pdfReader.GetPageSizeWithRotation(1));
                 using FileStream fileStream = new FileStream(destinationFile, FileMode.Create);
@@ -149,11 +149,11 @@ namespace SeldaRio
                 pdfDoc.Open();
                 PdfContentByte pdfContentByte = pdfWriter.DirectContent;
 
-                while (pageCounter < sourceFiles.Count)
+                while (sourceIndex < sourceFiles.Count)
                 {
                     PdfImportedPage page;
 
-                    for (int i = 0; i < pageExtentCounter; )
+                    for (int i = 0; i < pageCount; )
                     {
                         // i is raised first so it runs from 1 to the page count, the numbering the
                         // reader expects.
@@ -180,14 +180,14 @@ namespace SeldaRio
                         }
                     }
 
-                    pageCounter++;
+                    sourceIndex++;
 
                     // The next reader is opened only while sources remain, so the loop ends after
                     // the last file.
-                    if (pageCounter < sourceFiles.Count)
+                    if (sourceIndex < sourceFiles.Count)
                     {
-                        pdfReader = new PdfReader(sourceFiles[pageCounter]);
-                        pageExtentCounter = pdfReader.NumberOfPages;
+                        pdfReader = new PdfReader(sourceFiles[sourceIndex]);
+                        pageCount = pdfReader.NumberOfPages;
                     }
                 }
 
